@@ -279,6 +279,10 @@ namespace FengShui
 		/// <param name="menu"></param>
 		public void unload(Menu menu)
 		{
+			// Only the menu's own ContentManager and localAssets go; the shared assets stay.
+			menu.Content.Unload();
+			menu.localAssets.Clear();
+			menu.WasUnloaded = true;
 		}
 		#endregion
 		

@@ -67,7 +67,7 @@ namespace Belvefen.Toolchain.ImagePacker
 		/// </summary>
 		internal void Initialize()
 		{
-			packedImages = new PackedImage[dictionary.Count];
+			packedImages = new PackedImage[StartFrame.Length];
 
 			for (int i = 0; i < packedImages.Length; i++)
 			{

@@ -90,6 +90,8 @@ namespace Belvefen.Toolchain.PngLoader
 				List<TextureInfo> texList = new List<TextureInfo>();
 				texList.Add(tmp);
 				deviceMappedAssets[graphicsDevice] = texList;
+				graphicsDevice.DeviceResetting += DeviceResetting;
+				graphicsDevice.DeviceReset += DeviceReset;
 			}
 			else
 				deviceMappedAssets[graphicsDevice].Add(tmp);
