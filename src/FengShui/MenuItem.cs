@@ -603,6 +603,8 @@ namespace FengShui
 		{
 			state = MenuItemState.STATE_TRANSITION_IN;
 			startTransition(trans_in, trans_in_delay + delay, trans_in_duration);
+			dx = 0;
+			dy = 0;
 			alpha = 256;
 			applyTransition(0);
 			foreach(MenuItem child in children)
