@@ -38,7 +38,7 @@ namespace GameMedia.Tests
 		/// Shared content: a 20 x 10 red PNG, a two-frame button pack (blue, then lime) and a font
 		/// whose every character is 4 x 6.
 		/// </summary>
-		static MenuSystem System()
+		static void SharedContent()
 		{
 			if (!written)
 			{
@@ -65,6 +65,11 @@ namespace GameMedia.Tests
 				font.Save("menus/font");
 				written = true;
 			}
+		}
+
+		static MenuSystem System()
+		{
+			SharedContent();
 			return new LoggingSystem();
 		}
 
@@ -161,7 +166,7 @@ namespace GameMedia.Tests
 			TestGame.Run(() =>
 			{
 				MenuSystem ms = new MenuSystem(TestGame.game, TestGame.game.Content, Text, 200, 100);
-				System();
+				SharedContent();
 				ms.AssetPath = "menus/";
 				Menu menu = ms.load("build");
 				MenuItem inner = menu.itemsKeyed["inner"];
