@@ -528,7 +528,7 @@ namespace FengShui
 			{
 				// Skips the seven characters of "toggle ".
 				String item_name = action.Substring(7);
-				MenuItem toggleItem = menu.itemsKeyed[item_name];
+				MenuItem toggleItem = menu.itemsKeyed.GetValueOrDefault(item_name);
 				if(toggleItem != null)
 				{
 					if(toggleItem.isHidden)
@@ -547,7 +547,7 @@ namespace FengShui
 			{
 				// Skips the seven characters of "select ".
 				String item_name = action.Substring(7);
-				MenuItem toggleItem = menu.itemsKeyed[item_name];
+				MenuItem toggleItem = menu.itemsKeyed.GetValueOrDefault(item_name);
 				if(toggleItem != null)
 				{
 					// prevFocus is recorded so that Menu.hide can hand focus back to this item
@@ -561,6 +561,7 @@ namespace FengShui
 						menu.show(toggleItem);
 					}
 				}
+				return true;
 			}
 			//menu item select
 			else if(action.CompareTo("activate") == 0)

@@ -330,8 +330,14 @@ namespace GameMedia.Tests
 				Assert.False(items["c"].visible);
 				Assert.True(items["a"].visible);
 
+				MenuItem focused = menu.selectedItem;
+				Assert.True(ms.actionHandler(menu, null, "toggle nosuch"));
+				ms.actionHandler(menu, null, "select nosuch");
+				Assert.False(items["c"].visible);
+				Assert.True(items["a"].visible);
+				Assert.Same(focused, menu.selectedItem);
 				menu.selectedItem = items["a"];
-				ms.actionHandler(menu, null, "select b");
+				Assert.True(ms.actionHandler(menu, null, "select b"));
 				Assert.Same(items["b"], menu.selectedItem);
 				Assert.Same(items["a"], items["b"].prevFocus);
 				Assert.True(items["b"].hasFocus);
