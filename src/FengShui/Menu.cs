@@ -315,10 +315,10 @@ namespace FengShui
 			//if the focus has changed, send notifications
 			if((selectedItem == null && prevFocus != null) 
 				|| (prevFocus == null && selectedItem != null) 
-				|| (selectedItem != null && prevFocus != null))
+				|| (selectedItem != null && prevFocus != null && (selectedItem != prevFocus || !selectedItem.hasFocus)))
 			{
-				// The condition holds whenever either side is non-null, so even an unchanged
-				// focused item receives lostFocus and then gotFocus on every event.
+				// An item that keeps the focus is not notified again; one that lost it on a
+				// release gets it back on the next press.
 				if(prevFocus != null)
 				{
 					prevFocus.lostFocus();

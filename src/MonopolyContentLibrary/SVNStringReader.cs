@@ -14,7 +14,7 @@ namespace MonopolyContentLibrary
 
 		public SVNString(string filename)
 		{
-			using(BinaryReader reader = new BinaryReader(new FileStream(filename,FileMode.Open)))
+			using(BinaryReader reader = new BinaryReader(new FileStream(filename,FileMode.Open,FileAccess.Read)))
 			{
 				// Takes a fixed five-character prefix, then appends digits up to the first
 				// non-digit, which is read and dropped.

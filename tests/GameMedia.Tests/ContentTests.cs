@@ -327,7 +327,10 @@ namespace GameMedia.Tests
 		public void VersionStringTakesPrefixAndDigits()
 		{
 			string path = RawFile("version.txt", w => w.Write("Rev: 4711 $"u8));
+			// as in a write-protected install
+			File.SetAttributes(path, FileAttributes.ReadOnly);
 			Assert.Equal("Rev: 4711", new SVNString(path).version);
+			File.SetAttributes(path, FileAttributes.Normal);
 
 			Xnb x = new Xnb("MonopolyContentLibrary.SVNStringReader, GameMedia");
 			x.Obj(1).w.Write("Rev: 4711");

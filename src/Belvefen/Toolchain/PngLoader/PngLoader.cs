@@ -29,9 +29,11 @@ namespace Belvefen.Toolchain.PngLoader
 				{
 					// Reads RootDirectory/loc.png. If the file is missing, the content pipeline
 					// asset is loaded instead, and that result is not cached here.
+					// The decoded file is only the source of the premultiplied copy.
 					using (Stream stream = TitleContainer.OpenStream(content.RootDirectory + "/" + loc + ".png"))
+					using (Texture2D file = Texture2D.FromStream(graphicsDevice, stream))
 					{
-						Texture2D asset = LoadPNG(Texture2D.FromStream(graphicsDevice, stream), graphicsDevice);
+						Texture2D asset = LoadPNG(file, graphicsDevice);
 						assets[loc] = asset;
 
 						return asset;
@@ -78,6 +80,9 @@ namespace Belvefen.Toolchain.PngLoader
 			spritebatch.Begin(SpriteSortMode.Immediate, blendState2);
 			spritebatch.Draw(file, file.Bounds, Color.White);
 			spritebatch.End();
+			spritebatch.Dispose();
+			blendState.Dispose();
+			blendState2.Dispose();
 
 
 			// The target has to be unbound before it can be drawn as a texture.
@@ -146,7 +151,15 @@ namespace Belvefen.Toolchain.PngLoader
 						TextureInfo tmp = texList[texList.Count - 1];
 						texList.RemoveAt(texList.Count - 1);
 						tmp.data = new Color[tmp.texture.Width * tmp.texture.Height];
-						tmp.texture.GetData(tmp.data);
+						// A texture whose pixels can't be read stays tracked and the others are still
+						// saved.
+						try
+						{
+							tmp.texture.GetData(tmp.data);
+						}
+						catch (System.InvalidOperationException)
+						{
+						}
 						newTexList.Add(tmp);
 					}
 					deviceMappedAssets[device] = newTexList;
@@ -179,7 +192,15 @@ namespace Belvefen.Toolchain.PngLoader
 					{
 						TextureInfo tmp = texList[texList.Count - 1];
 						texList.RemoveAt(texList.Count - 1);
-						tmp.texture.SetData(tmp.data);
+						// A texture that can't be written stays tracked and the others are still
+						// restored.
+						try
+						{
+							tmp.texture.SetData(tmp.data);
+						}
+						catch (System.InvalidOperationException)
+						{
+						}
 						tmp.data = null;
 						newTexList.Add(tmp);
 					}
