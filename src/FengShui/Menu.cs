@@ -86,7 +86,7 @@ namespace FengShui
 		public int style;
 
 		/// <summary>
-		/// Veolocity (scroll_distance/touchDuration) in x/y axis
+		/// Velocity (scroll_distance/touchDuration) in x/y axis
 		/// </summary>
 		public long touchVelocityX, touchVelocityY;
 		
@@ -256,10 +256,9 @@ namespace FengShui
 				//don't do anything while not in idle state
 				return false;
 			}
-			// Type 0 is a press, 1 a move, 2 a release. Move distances are summed as absolute
-			// values per axis, so dragging back and forth still counts toward the scroll
-			// threshold.
-			if(touch.type == 0) //initial press
+			// Move distances are summed as absolute values per axis, so dragging back and forth
+			// still counts toward the scroll threshold.
+			if(touch.type == TouchEvent.PRESS)
 			{
 				isTouched = true;
 				prevTouchX = touch.x;
@@ -269,7 +268,7 @@ namespace FengShui
 				touchDragX = 0;
 				touchDragY = 0;
 			}
-			else if(touch.type == 1)
+			else if(touch.type == TouchEvent.DRAG)
 			{
 				//accumulated drag distance
 				touchDragX += System.Math.Abs (touch.x - prevTouchX);
@@ -279,7 +278,7 @@ namespace FengShui
 				prevTouchX = touch.x;
 				prevTouchY = touch.y;
 			}
-			else if(touch.type == 2)
+			else if(touch.type == TouchEvent.RELEASE)
 			{
 				isTouched = false;
 				// Math.Max guards against division by zero on an instant tap. For example, a 30 px
@@ -330,7 +329,7 @@ namespace FengShui
 			}
 			
 			// On release over an idle item, focus is dropped first, then activation is considered.
-			if(touch.type == 2 && selectedItem != null && selectedItem.state == MenuItemState.STATE_IDLE)
+			if(touch.type == TouchEvent.RELEASE && selectedItem != null && selectedItem.state == MenuItemState.STATE_IDLE)
 			{
 				selectedItem.lostFocus();
 				//only select the item if:
@@ -557,12 +556,10 @@ namespace FengShui
 			// 128. That value is passed to the children, so nested alphas multiply: 128 and 128
 			// give 64.
 			int a = (alpha * System.Math.Max(item.alpha, 0)) / 256;
-			float s = 1.0f;
-			float rot = item.rotation + item.rotation_dx;
 
 			// The item's own angle is used for drawing. A parent's rotation moves the child's
 			// position but does not turn it.
-			float globalRotation = rot;
+			float globalRotation = item.rotation + item.rotation_dx;
 			
 			//push us around the circle, if we have a parent we are in orbit around
 			if(item.parent != null && item.parent.rotation + item.parent.rotation_dx != 0)
@@ -607,8 +604,8 @@ namespace FengShui
 			{
 				y -= item.getHeight();
 			}
-			float fa = ((float)a) / 256.0f;
-			drawMenuItem (spriteBatch, item, x, y, fa, s, globalRotation);
+			float fa = a / 256.0f;
+			drawMenuItem (spriteBatch, item, x, y, fa, 1.0f, globalRotation);
 			// The starting viewport is kept so each child begins unclipped and it can be restored
 			// afterwards.
 			GraphicsDevice device = spriteBatch.GraphicsDevice;

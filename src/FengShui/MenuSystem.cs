@@ -189,7 +189,7 @@ namespace FengShui
 					{
 						item.image = (Texture2D)menu.localAssets[item.img_name];
 					}
-					else if(this.assets.ContainsKey(item.img_name))
+					else if(assets.ContainsKey(item.img_name))
 					{
 						item.image = (Texture2D)assets[item.img_name];
 					}
@@ -547,18 +547,18 @@ namespace FengShui
 			{
 				// Skips the seven characters of "select ".
 				String item_name = action.Substring(7);
-				MenuItem toggleItem = menu.itemsKeyed.GetValueOrDefault(item_name);
-				if(toggleItem != null)
+				MenuItem selectItem = menu.itemsKeyed.GetValueOrDefault(item_name);
+				if(selectItem != null)
 				{
 					// prevFocus is recorded so that Menu.hide can hand focus back to this item
 					// later.
-					toggleItem.prevFocus = menu.selectedItem;
+					selectItem.prevFocus = menu.selectedItem;
 					menu.selectedItem.lostFocus();//item which had focus, but no longer does
-					toggleItem.gotFocus();
-					menu.selectedItem = toggleItem;
-					if(!toggleItem.visible)
+					selectItem.gotFocus();
+					menu.selectedItem = selectItem;
+					if(!selectItem.visible)
 					{
-						menu.show(toggleItem);
+						menu.show(selectItem);
 					}
 				}
 				return true;
