@@ -123,13 +123,13 @@ namespace Belvefen.Toolchain.ImagePacker
 
 			// Frame Sizes
 			int frameSizeCount = input.ReadInt32();
-			int[] FrameSizesWide = new int[frameSizeCount];
-			int[] FrameSizesHigh = new int[frameSizeCount];
+			int[] frameSizesWide = new int[frameSizeCount];
+			int[] frameSizesHigh = new int[frameSizeCount];
 
 			for (int i = 0; i < frameSizeCount; i++)
 			{
-				FrameSizesWide[i] = input.ReadInt32();
-				FrameSizesHigh[i] = input.ReadInt32();
+				frameSizesWide[i] = input.ReadInt32();
+				frameSizesHigh[i] = input.ReadInt32();
 			}
 
 			// Packed Image Info
@@ -180,8 +180,8 @@ namespace Belvefen.Toolchain.ImagePacker
 				if ((info >> 7 & 0x01) == 0)
 				{
 					int sizeIndex = input.ReadInt32();
-					imagePack.FrameWidths[i] = FrameSizesWide[sizeIndex];
-					imagePack.FrameHeights[i] = FrameSizesHigh[sizeIndex];
+					imagePack.FrameWidths[i] = frameSizesWide[sizeIndex];
+					imagePack.FrameHeights[i] = frameSizesHigh[sizeIndex];
 					imagePack.Frames[i].Position.X = input.ReadInt32();
 					imagePack.Frames[i].Position.Y = input.ReadInt32();
 					imagePack.Frames[i].Width = input.ReadInt32();

@@ -55,8 +55,8 @@ namespace Belvefen.Toolchain.ImagePacker
 			Rectangle dest = new Rectangle(
 				(int)Math.Round( position.X ),
 				(int)Math.Round( position.Y ),
-				(int)( (float)FrameWidth * scale ),
-				(int)( (float)FrameHeight * scale )
+				(int)( FrameWidth * scale ),
+				(int)( FrameHeight * scale )
 			);
 
 			Draw( spriteBatch, dest, null, x_frame, y_frame, color, rotation, origin, effects );
@@ -69,12 +69,7 @@ namespace Belvefen.Toolchain.ImagePacker
 
 		public void Draw( SpriteBatch spriteBatch, Rectangle destination, Rectangle source, Color color, float rotation, SpriteEffects effects )
 		{
-			Measurement m = Frames[0];
-
-			Rectangle tmp;
-			tmp = source;
-			
-			Draw( spriteBatch, destination, tmp, 0, 0, color, rotation, Vector2.Zero, effects );
+			Draw( spriteBatch, destination, source, 0, 0, color, rotation, Vector2.Zero, effects );
 		}
 
 		public void Draw( SpriteBatch spriteBatch, Rectangle destination, int x_frame, int y_frame, Color color, float rotation, SpriteEffects effects )
@@ -97,23 +92,22 @@ namespace Belvefen.Toolchain.ImagePacker
 			if( !source.HasValue )
 				source = new Rectangle( 0, 0, FrameWidth, FrameHeight );
 
-			// This reduces to FrameWidth minus m.Width, the columns trimmed away. A 64-wide frame
-			// trimmed to 50 gives 14.
-			int tmp_width = m.Offset.X + ( FrameWidth - ( m.Width + m.Offset.X ) );
-			int tmp_height = m.Offset.Y + ( FrameHeight - ( m.Height + m.Offset.Y ) );
+			// The columns and rows trimmed away. A 64-wide frame trimmed to 50 gives 14.
+			int trimmed_width = FrameWidth - m.Width;
+			int trimmed_height = FrameHeight - m.Height;
 			Rectangle real_source = new Rectangle(
 				m.Position.X + source.Value.X,
 				m.Position.Y + source.Value.Y,
-				source.Value.Width - tmp_width,
-				source.Value.Height - tmp_height
+				source.Value.Width - trimmed_width,
+				source.Value.Height - trimmed_height
 			);
 
 			// The trimmed margin is scaled into destination units. A 64-wide source drawn 128 wide
 			// gives ratio 2, so 14 trimmed columns remove 28.
-			float width_ratio = (float)destination.Width / (float)source.Value.Width;
-			float height_ratio = (float)destination.Height / (float)source.Value.Height;
-			destination.Width = destination.Width - (int)( tmp_width * width_ratio );
-			destination.Height = destination.Height - (int)( tmp_height * height_ratio );
+			float width_ratio = (float)destination.Width / source.Value.Width;
+			float height_ratio = (float)destination.Height / source.Value.Height;
+			destination.Width = destination.Width - (int)( trimmed_width * width_ratio );
+			destination.Height = destination.Height - (int)( trimmed_height * height_ratio );
 
 			// Subtracting Offset from the origin shifts the trimmed pixels back to where they sat
 			// in the untrimmed frame.

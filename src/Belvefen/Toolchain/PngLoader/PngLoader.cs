@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
@@ -87,21 +86,21 @@ namespace Belvefen.Toolchain.PngLoader
 
 			// The target has to be unbound before it can be drawn as a texture.
 			graphicsDevice.SetRenderTarget(null);
-			TextureInfo tmp = new TextureInfo();
+			TextureInfo info = new TextureInfo();
 
-			tmp.texture = newTex;
+			info.texture = newTex;
 			if (!deviceMappedAssets.ContainsKey(graphicsDevice))
 			{
 				List<TextureInfo> texList = new List<TextureInfo>();
-				texList.Add(tmp);
+				texList.Add(info);
 				deviceMappedAssets[graphicsDevice] = texList;
 				graphicsDevice.DeviceResetting += DeviceResetting;
 				graphicsDevice.DeviceReset += DeviceReset;
 			}
 			else
-				deviceMappedAssets[graphicsDevice].Add(tmp);
+				deviceMappedAssets[graphicsDevice].Add(info);
 			// Removing the entry on dispose keeps the reset handlers away from disposed textures.
-			newTex.Disposing += new EventHandler<EventArgs>(TextureDisposing);
+			newTex.Disposing += TextureDisposing;
 
 			return newTex;
 		}
@@ -116,11 +115,11 @@ namespace Belvefen.Toolchain.PngLoader
 			foreach (KeyValuePair<GraphicsDevice, List<TextureInfo>> kvp in deviceMappedAssets)
 			{
 				List<TextureInfo> texList = kvp.Value;
-				foreach (TextureInfo tmp in texList)
+				foreach (TextureInfo info in texList)
 				{
-					if (tmp.texture == texture)
+					if (info.texture == texture)
 					{
-						texList.Remove(tmp);
+						texList.Remove(info);
 						return;
 					}
 				}
@@ -146,21 +145,21 @@ namespace Belvefen.Toolchain.PngLoader
 					List<TextureInfo> texList = deviceMappedAssets[device];
 					List<TextureInfo> newTexList = new List<TextureInfo>();
 
-					while (texList.Count() > 0)
+					while (texList.Count > 0)
 					{
-						TextureInfo tmp = texList[texList.Count - 1];
+						TextureInfo info = texList[texList.Count - 1];
 						texList.RemoveAt(texList.Count - 1);
-						tmp.data = new Color[tmp.texture.Width * tmp.texture.Height];
+						info.data = new Color[info.texture.Width * info.texture.Height];
 						// A texture whose pixels can't be read stays tracked and the others are still
 						// saved.
 						try
 						{
-							tmp.texture.GetData(tmp.data);
+							info.texture.GetData(info.data);
 						}
 						catch (System.InvalidOperationException)
 						{
 						}
-						newTexList.Add(tmp);
+						newTexList.Add(info);
 					}
 					deviceMappedAssets[device] = newTexList;
 				}
@@ -188,21 +187,21 @@ namespace Belvefen.Toolchain.PngLoader
 					List<TextureInfo> texList = deviceMappedAssets[device];
 					List<TextureInfo> newTexList = new List<TextureInfo>();
 
-					while (texList.Count() > 0)
+					while (texList.Count > 0)
 					{
-						TextureInfo tmp = texList[texList.Count - 1];
+						TextureInfo info = texList[texList.Count - 1];
 						texList.RemoveAt(texList.Count - 1);
 						// A texture that can't be written stays tracked and the others are still
 						// restored.
 						try
 						{
-							tmp.texture.SetData(tmp.data);
+							info.texture.SetData(info.data);
 						}
 						catch (System.InvalidOperationException)
 						{
 						}
-						tmp.data = null;
-						newTexList.Add(tmp);
+						info.data = null;
+						newTexList.Add(info);
 					}
 					deviceMappedAssets[device] = newTexList;
 				}
