@@ -353,8 +353,6 @@ namespace MonopolyContentLibrary
 	/// </summary>
 	public class ParticleEffectDataReader : ContentTypeReader<ParticleEffectData>
 	{
-		const int RotationMask = 0x7;
-
 		protected override ParticleEffectData Read(ContentReader input, ParticleEffectData existingInstance)
 		{
 			// existingInstance is ignored, and a new object is always built.
@@ -463,7 +461,7 @@ namespace MonopolyContentLibrary
 
 			particle.m_bAlphaBlend = input.ReadObject<bool>();
 			// Blend values are read directly as Blend, with no BlendFactor mapping or fallback.
-			if (particle.m_bAlphaBlend == true)
+			if (particle.m_bAlphaBlend)
 			{
 				particle.m_SrcGLBlend = input.ReadObject<Blend>();
 				particle.m_DestGLBlend = input.ReadObject<Blend>();

@@ -37,7 +37,7 @@ namespace MonopolyContentLibrary
 			SVNString svnstring = new SVNString ();
 			// The pipeline form stores the whole version as a single string.
 			svnstring.version = input.ReadString ();
-			return (svnstring);
+			return svnstring;
 		}
 	}
 }

@@ -68,7 +68,7 @@ namespace MonopolyContentLibrary
 			// reads below must keep exactly this order.
 			using ( BinaryReader br = new BinaryReader( new FileStream( filename, FileMode.Open, FileAccess.Read ) ) )
 			{
-				if( br.ReadByte() != 'V' || br.ReadByte() != 'S' || (Int32) br.ReadByte() != _SPRITE_DATA_VERSION_ )
+				if( br.ReadByte() != 'V' || br.ReadByte() != 'S' || br.ReadByte() != _SPRITE_DATA_VERSION_ )
 				{
 					throw new System.Exception();
 				}
@@ -81,43 +81,43 @@ namespace MonopolyContentLibrary
 				uiFrameCount = br.ReadByte();
 				uiAnimCount = br.ReadByte();
 
-				pImageSrcX = new UInt16[ (int) uiFrameCount ];
+				pImageSrcX = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageSrcX[i] = br.ReadUInt16();
 
-				pImageSrcY = new UInt16[ (int) uiFrameCount ];
+				pImageSrcY = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageSrcY[i] = br.ReadUInt16();
 
-				pImageSrcWidth = new UInt16[ (int) uiFrameCount ];
+				pImageSrcWidth = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageSrcWidth[i] = br.ReadUInt16();
 
-				pImageSrcHeight = new UInt16[ (int) uiFrameCount ];
+				pImageSrcHeight = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageSrcHeight[i] = br.ReadUInt16();
 
-				pImageFrameX = new UInt16[ (int) uiFrameCount ];
+				pImageFrameX = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageFrameX[i] = br.ReadUInt16();
 
-				pImageFrameY = new UInt16[ (int) uiFrameCount ];
+				pImageFrameY = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageFrameY[i] = br.ReadUInt16();
 
-				pImageFrameWidth = new UInt16[ (int) uiFrameCount ];
+				pImageFrameWidth = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageFrameWidth[i] = br.ReadUInt16();
 
-				pImageFrameHeight = new UInt16[ (int) uiFrameCount ];
+				pImageFrameHeight = new UInt16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageFrameHeight[i] = br.ReadUInt16();
 
-				pImageRefX = new Int16[ (int) uiFrameCount ];
+				pImageRefX = new Int16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageRefX[i] = br.ReadInt16();
 
-				pImageRefY = new Int16[ (int) uiFrameCount ];
+				pImageRefY = new Int16[ uiFrameCount ];
 				for( int i = 0; i < uiFrameCount; i++ )
 					pImageRefY[i] = br.ReadInt16();
 
@@ -125,52 +125,52 @@ namespace MonopolyContentLibrary
 				// null, so callers must check uiAnimCount first.
 				if( uiAnimCount > 0 )
 				{
-					pAnimWidth = new UInt16[ (int) uiAnimCount ];
+					pAnimWidth = new UInt16[ uiAnimCount ];
 					for( int i = 0; i < uiAnimCount; i++ )
 						pAnimWidth[i] = br.ReadUInt16();
 
-					pAnimHeight = new UInt16[ (int) uiAnimCount ];
+					pAnimHeight = new UInt16[ uiAnimCount ];
 					for( int i = 0; i < uiAnimCount; i++ )
 						pAnimHeight[i] = br.ReadUInt16();
 
-					pAnimRefX = new Int16[ (int) uiAnimCount ];
+					pAnimRefX = new Int16[ uiAnimCount ];
 					for( int i = 0; i < uiAnimCount; i++ )
 						pAnimRefX[i] = br.ReadInt16();
 
-					pAnimRefY = new Int16[ (int) uiAnimCount ];
+					pAnimRefY = new Int16[ uiAnimCount ];
 					for( int i = 0; i < uiAnimCount; i++ )
 						pAnimRefY[i] = br.ReadInt16();
 
-					pAnimLength = new Byte[ (int) uiAnimCount ];
+					pAnimLength = new Byte[ uiAnimCount ];
 					for( int i = 0; i < uiAnimCount; i++ )
 						pAnimLength[i] = br.ReadByte();
 
-					pAnimFlags = new Byte[ (int) uiAnimCount ];
+					pAnimFlags = new Byte[ uiAnimCount ];
 					for( int i = 0; i < uiAnimCount; i++ )
 						pAnimFlags[i] = br.ReadByte();
 
-					ppAnimFrameID    = new Byte[ (int) uiAnimCount ][];
-					ppAnimFrameFlags = new Byte[ (int) uiAnimCount ][];
-					ppAnimFrameX     = new Byte[ (int) uiAnimCount ][];
-					ppAnimFrameY     = new Byte[ (int) uiAnimCount ][];
+					ppAnimFrameID    = new Byte[ uiAnimCount ][];
+					ppAnimFrameFlags = new Byte[ uiAnimCount ][];
+					ppAnimFrameX     = new Byte[ uiAnimCount ][];
+					ppAnimFrameY     = new Byte[ uiAnimCount ][];
 
 					// Each animation stores four blocks of pAnimLength[i] bytes in turn: IDs,
 					// flags, X, Y. A zero-length animation reads nothing and gets empty arrays.
 					for( int i = 0; i < uiAnimCount; i++ )
 					{
-						ppAnimFrameID[i]    = new Byte[ (int) pAnimLength[i] ];
+						ppAnimFrameID[i]    = new Byte[ pAnimLength[i] ];
 						for( int j = 0; j < pAnimLength[i]; j++ )
 							ppAnimFrameID[i][j]    = br.ReadByte();
 
-						ppAnimFrameFlags[i] = new Byte[ (int) pAnimLength[i] ];
+						ppAnimFrameFlags[i] = new Byte[ pAnimLength[i] ];
 						for( int j = 0; j < pAnimLength[i]; j++ )
 							ppAnimFrameFlags[i][j] = br.ReadByte();
 
-						ppAnimFrameX[i]     = new Byte[ (int) pAnimLength[i] ];
+						ppAnimFrameX[i]     = new Byte[ pAnimLength[i] ];
 						for( int j = 0; j < pAnimLength[i]; j++ )
 							ppAnimFrameX[i][j]     = br.ReadByte();
 
-						ppAnimFrameY[i]     = new Byte[ (int) pAnimLength[i] ];
+						ppAnimFrameY[i]     = new Byte[ pAnimLength[i] ];
 						for( int j = 0; j < pAnimLength[i]; j++ )
 							ppAnimFrameY[i][j]     = br.ReadByte();
 					}

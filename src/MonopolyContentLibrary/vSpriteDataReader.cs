@@ -15,8 +15,6 @@ namespace MonopolyContentLibrary
     /// </summary>
     public class vSpriteDataReader : ContentTypeReader<vSpriteData>
 	{
-		private const int RotationMask 	= 0x07;
-
 		protected override vSpriteData Read(ContentReader input, vSpriteData existingInstance)
 		{
 			// existingInstance is ignored; every read builds a new object.
