@@ -301,7 +301,7 @@ namespace FengShui
 			{
 				MenuItem checkItem = items[i];
 				// Disabled, hidden and fully transparent items never receive touches.
-				if(checkItem.enabled && checkItem.visible && checkItem.alpha > 0x00)
+				if(checkItem.enabled && checkItem.visible && checkItem.alpha > 0)
 				{
 					MenuItem focusedItem = checkItem.handleTouch(touch, 0, 0);
 					if(focusedItem != null)
