@@ -117,6 +117,7 @@ namespace GameMedia.Tests
 				Color[] pixels = new Color[16];
 				texture.GetData(pixels);
 				Assert.Equal(new Color(100, 50, 25, 128), pixels[5]);
+				Assert.False(device.BlendState.IsDisposed);
 				Assert.Same(texture, PngLoader.LoadTexture2D("png/half", TestGame.game.Content, device));
 
 				texture.Dispose();

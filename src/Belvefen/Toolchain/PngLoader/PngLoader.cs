@@ -81,7 +81,6 @@ namespace Belvefen.Toolchain.PngLoader
 			spritebatch.End();
 			spritebatch.Dispose();
 			blendState.Dispose();
-			blendState2.Dispose();
 
 
 			// The target has to be unbound before it can be drawn as a texture.
